@@ -37,14 +37,14 @@ namespace MonoeyeGundam.Patches
             Log.Message("[MonoeyeGundam] Stat gap patch applied via DrawStatBlock transpiler.");
         }
 
-        // Static replacement for Listing_Standard.Label(object, float, string)
-        // Skips drawing when the text is blank/whitespace
-        public static void LabelIfNotBlank(Listing_Standard listing, object text, float maxHeight, string tooltip)
+        // Static replacement for Listing_Standard.Label(T, float, string) returning R
+        // Skips drawing when the text is blank/whitespace, and then returns default(R)
+        public static R LabelIfNotBlank<T, R>(Listing_Standard listing, T text, float maxHeight, string tooltip)
         {
             // Example: text of "   ", or an object whose ToString gives an empty string, draws
             // nothing.
-            if (text == null) return;
-            if (string.IsNullOrWhiteSpace(text.ToString())) return;
+            if (text == null) return default;
+            if (string.IsNullOrWhiteSpace(text.ToString())) return default;
 
             // Delegate to the real Label method via reflection
             var original = listing.GetType().GetMethod(
@@ -56,7 +56,7 @@ namespace MonoeyeGundam.Patches
 
             // The overload is chosen by the runtime type of text. If no public Label takes that
             // exact type with a float and a string, nothing is drawn.
-            original?.Invoke(listing, new object[] { text, maxHeight, tooltip });
+            return original?.Invoke(listing, new object[] { text, maxHeight, tooltip }) is R result ? result : default;
         }
 
         private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
@@ -84,14 +84,18 @@ namespace MonoeyeGundam.Patches
 
             foreach (var inst in instructions)
             {
-                // The static replacement takes the listing as its first parameter, so the instance
-                // and the three arguments already on the stack line up with it unchanged.
+                // The static replacement takes the listing as its first parameter and is made for
+                // the overload's text and return types, so the instance and the three arguments
+                // already on the stack line up with it unchanged and the result matches.
                 if ((inst.opcode == OpCodes.Callvirt || inst.opcode == OpCodes.Call) &&
                     inst.operand is MethodInfo mi &&
                     labelMethods.Contains(mi))
                 {
+                    bool isVoid = mi.ReturnType == typeof(void);
                     // Stack: [listing] [text] [maxHeight] [tooltip] -> call static
-                    yield return new CodeInstruction(OpCodes.Call, replacement);
+                    yield return new CodeInstruction(OpCodes.Call, replacement.MakeGenericMethod(
+                        mi.GetParameters()[0].ParameterType, isVoid ? typeof(object) : mi.ReturnType));
+                    if (isVoid) yield return new CodeInstruction(OpCodes.Pop);
                     patchCount++;
                     continue;
                 }

@@ -23,7 +23,7 @@ namespace taranchuk_mechsuits
             listing.Label($"Power: {power}");
             // The warning row stays blank while the suit has power.
             listing.Label(HasPower ? "" : "Out of power");
-            listing.Label($"Hit points: {parent.HitPoints}");
+            listing.Label(new TaggedString($"Hit points: {parent.HitPoints}"));
         }
     }
 

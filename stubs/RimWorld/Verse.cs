@@ -16,6 +16,10 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
     }
+
+    public struct Rect
+    {
+    }
 }
 
 namespace Verse
@@ -301,10 +305,25 @@ namespace Verse
         }
     }
 
+    public struct TaggedString
+    {
+        private readonly string text;
+
+        public TaggedString(string text) => this.text = text;
+
+        public override string ToString() => text;
+    }
+
     public class Listing_Standard
     {
-        public void Label(string label, float maxHeight = -1f, string tooltip = null) =>
+        public UnityEngine.Rect Label(string label, float maxHeight = -1f, string tooltip = null)
+        {
             Log.Message($"Row: \"{label}\"");
+            return default;
+        }
+
+        public UnityEngine.Rect Label(TaggedString label, float maxHeight = -1f, string tooltip = null) =>
+            Label(label.ToString(), maxHeight, tooltip);
     }
 
     public class CameraShaker
