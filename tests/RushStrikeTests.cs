@@ -72,6 +72,7 @@ namespace MonoeyeGundam.Tests
             Assert.Equal(100 - 250, target.HitPoints);
             Assert.Equal(100 - 250, near.HitPoints);
             Assert.Equal(100, far.HitPoints);
+            Assert.Equal(100, caster.HitPoints);
         }
 
         [Fact]

@@ -5,6 +5,7 @@
  * zero, or deals a single DamageInfo to the targeted thing. Settings come from
  * CompProperties_AbilityEffect_RushStrike, and Valid rejects the caster as its own target.
  */
+using System.Collections.Generic;
 using Verse;
 using Verse.AI;
 using Verse.Sound;
@@ -74,7 +75,8 @@ namespace MonoeyeGundam.Abilities
                     explosionSound: null,
                     weapon: null,
                     projectile: null,
-                    intendedTarget: target.Thing
+                    intendedTarget: target.Thing,
+                    ignoredThings: new List<Thing> { caster }
                 );
             }
             else
@@ -112,11 +114,10 @@ namespace MonoeyeGundam.Abilities
                 if (cell.GetFirstPawn(caster.Map) != null) continue;
                 return cell;
             }
-            // The fallback over all eight neighbours checks only standability and the caster's
-            // cell, so it may return a cell that holds a pawn.
+            // The fallback over all eight neighbours checks the same three conditions.
             foreach (IntVec3 cell in GenAdj.CellsAdjacent8Way(target))
             {
-                if (cell.Standable(caster.Map) && cell != caster.Position)
+                if (cell.Standable(caster.Map) && cell != caster.Position && cell.GetFirstPawn(caster.Map) == null)
                     return cell;
             }
             return IntVec3.Invalid;

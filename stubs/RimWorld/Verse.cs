@@ -292,11 +292,12 @@ namespace Verse
         /// <summary>Deals the damage once to every thing whose cell lies within the radius.</summary>
         public static void DoExplosion(IntVec3 center, Map map, float radius, DamageDef damType, Thing instigator,
             int damAmount = -1, float armorPenetration = -1f, SoundDef explosionSound = null, ThingDef weapon = null,
-            ThingDef projectile = null, Thing intendedTarget = null)
+            ThingDef projectile = null, Thing intendedTarget = null, List<Thing> ignoredThings = null)
         {
             Log.Message($"Explosion of {damType.defName} at {center}, radius {radius}");
             foreach (Thing thing in map.things.ToList())
             {
+                if (ignoredThings != null && ignoredThings.Contains(thing)) continue;
                 int dx = thing.Position.x - center.x, dz = thing.Position.z - center.z;
                 if (dx * dx + dz * dz <= radius * radius)
                     thing.TakeDamage(new DamageInfo(damType, damAmount, armorPenetration, -1f, instigator, null,
