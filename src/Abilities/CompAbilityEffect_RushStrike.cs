@@ -35,7 +35,7 @@ namespace MonoeyeGundam.Abilities
 
             // The impact cell starts as the targeted cell, so a strike without a dash lands where
             // the target was picked.
-            IntVec3 splatterOrigin = target.Cell;
+            IntVec3 impactCell     = target.Cell;
             IntVec3 casterOrigin   = caster.Position;
 
             // --- Dash phase ---
@@ -52,20 +52,20 @@ namespace MonoeyeGundam.Abilities
                     caster.Position = dashDest;
                     caster.Notify_Teleported(false, true);
 
-                    splatterOrigin = target.HasThing ? target.Thing.Position : target.Cell;
+                    impactCell = target.HasThing ? target.Thing.Position : target.Cell;
                 }
             }
 
             // --- Impact phase ---
             if (Props.impactSound != null)
-                Props.impactSound.PlayOneShot(SoundInfo.InMap(new TargetInfo(splatterOrigin, caster.Map)));
+                Props.impactSound.PlayOneShot(SoundInfo.InMap(new TargetInfo(impactCell, caster.Map)));
 
             // Example: radius 2.5 with 250 damage runs an explosion at the impact cell, while
             // radius 0, the default, falls through to a single direct hit.
             if (Props.explosionRadius > 0f)
             {
                 GenExplosion.DoExplosion(
-                    center: splatterOrigin,
+                    center: impactCell,
                     map: caster.Map,
                     radius: Props.explosionRadius,
                     damType: Props.damageDef,

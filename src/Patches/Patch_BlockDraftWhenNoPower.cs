@@ -25,10 +25,10 @@ namespace MonoeyeGundam.Patches
             }
 
             // Two method names are tried in order, and only the first one found is patched.
-            var setDraftedMethod = AccessTools.Method(compMechSuitType, "IsDraftableMechSuit")
+            var draftCheckMethod = AccessTools.Method(compMechSuitType, "IsDraftableMechSuit")
                                 ?? AccessTools.Method(compMechSuitType, "CanDraftMech");
 
-            if (setDraftedMethod == null)
+            if (draftCheckMethod == null)
             {
                 PatchSetDrafted(harmony, compMechSuitType);
                 return;
@@ -37,8 +37,8 @@ namespace MonoeyeGundam.Patches
             var postfix = new HarmonyMethod(typeof(Patch_BlockDraftWhenNoPower),
                 nameof(Postfix_IsDraftable));
 
-            harmony.Patch(setDraftedMethod, postfix: postfix);
-            Log.Message($"[MonoeyeGundam] Draft/power patch applied to: {setDraftedMethod.Name}");
+            harmony.Patch(draftCheckMethod, postfix: postfix);
+            Log.Message($"[MonoeyeGundam] Draft/power patch applied to: {draftCheckMethod.Name}");
         }
 
         /// <summary>
