@@ -29,7 +29,7 @@ namespace MonoeyeGundam.Abilities
 
             if (Props.damageDef == null)
             {
-                Verse.Log.Error("[MonoeyeGundam] CompAbilityEffect_RushStrike: damageDef is null. Set <damageDef> in the AbilityDef XML.");
+                Log.Error("[MonoeyeGundam] CompAbilityEffect_RushStrike: damageDef is null. Set <damageDef> in the AbilityDef XML.");
                 return;
             }
 

@@ -61,7 +61,7 @@ namespace MonoeyeGundam.Patches
 
         private static void PatchSetDrafted(Harmony harmony, Type compMechSuitType)
         {
-            var draftControllerType = typeof(RimWorld.Pawn_DraftController);
+            var draftControllerType = typeof(Pawn_DraftController);
             var setDraftedMethod = AccessTools.PropertySetter(draftControllerType, "Drafted");
 
             if (setDraftedMethod == null)
@@ -81,7 +81,7 @@ namespace MonoeyeGundam.Patches
         /// Undrafting (value false) always passes through. Returning false skips the real setter,
         /// so the drafted state stays unchanged and the message says why.
         /// </summary>
-        private static bool Prefix_SetDrafted(RimWorld.Pawn_DraftController __instance, bool value)
+        private static bool Prefix_SetDrafted(Pawn_DraftController __instance, bool value)
         {
             if (!value) return true;
 

@@ -21,7 +21,7 @@ namespace MonoeyeGundam.Patches
         /// first-out order. It is created lazily the first time each thread uses it.
         /// </summary>
         [ThreadStatic]
-        private static System.Collections.Generic.Stack<int> _savedTicksStack;
+        private static Stack<int> _savedTicksStack;
 
         private static FieldInfo _lastInterceptTicksField;
 
@@ -75,8 +75,7 @@ namespace MonoeyeGundam.Patches
             if (_savedTicksStack == null) _savedTicksStack = new Stack<int>();
             // Example: a stored 1500 is pushed and the field is set to 0, then the postfix pops
             // 1500 back after the draw.
-            int current = (int)_lastInterceptTicksField.GetValue(__instance);
-            _savedTicksStack.Push(current);
+            _savedTicksStack.Push((int)_lastInterceptTicksField.GetValue(__instance));
             _lastInterceptTicksField.SetValue(__instance, 0);
         }
 
